@@ -21,5 +21,26 @@ namespace InstallerUI.Properties {
                 return ((global::System.Guid)(this["LockGuid"]));
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://127.0.0.1:8765/statistics/")]
+        public string StatisticsUrl {
+            get {
+                return ((string)(this["StatisticsUrl"]));
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("00000000-0000-0000-0000-000000000000")]
+        public global::System.Guid ClientId {
+            get {
+                return ((global::System.Guid)(this["ClientId"]));
+            }
+            set {
+                this["ClientId"] = value;
+            }
+        }
     }
 }
