@@ -47,6 +47,12 @@ namespace InstallerUI
 
         public void WaitForSignal(Window window)
         {
+            // In uninstall mode no event was created, so there is nothing to wait for.
+            if (_eventWaitHandle == null)
+            {
+                return;
+            }
+
             // The auto-reset event wakes one wait per signal, and the loop waits again. As a
             // background thread, it does not keep the process alive.
             Thread thread = new Thread(delegate()
