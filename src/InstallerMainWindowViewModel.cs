@@ -366,7 +366,7 @@ namespace InstallerUI
 
                 () =>
                 {
-                    return !Installing && State == InstallationState.DetectedAbsent;
+                    return !Installing && !RestrictedProduct && State == InstallationState.DetectedAbsent;
                 }));
             }
         }
@@ -398,7 +398,7 @@ namespace InstallerUI
 
                 () =>
                 {
-                    return !Installing && State == InstallationState.DetectedAbsent;
+                    return !Installing && !RestrictedProduct && State == InstallationState.DetectedAbsent;
                 }));
             }
         }
@@ -519,7 +519,7 @@ namespace InstallerUI
 
         /// <summary>
         /// Command enablement depends on State and Installing, so both setters re-query all three
-        /// commands.
+        /// commands; RestrictedProduct re-queries the install and update commands it disables.
         /// </summary>
         public InstallationState State
         {
@@ -548,7 +548,12 @@ namespace InstallerUI
         public bool RestrictedProduct
         {
             get { return _restrictedProduct; }
-            set { Set(ref _restrictedProduct, value); }
+            set
+            {
+                Set(ref _restrictedProduct, value);
+                InstallCommand.RaiseCanExecuteChanged();
+                UpdateCommand.RaiseCanExecuteChanged();
+            }
         }
 
         public string RestrictedProductName
@@ -635,7 +640,7 @@ namespace InstallerUI
 
         /// <summary>
         /// Acts only on a successful detect. Full UI waits for a user command; every other display
-        /// mode plans at once.
+        /// mode plans at once, or quits when a restricted product bars anything but removal.
         /// </summary>
         private void DetectComplete(object sender, DetectCompleteEventArgs e)
         {
@@ -653,6 +658,15 @@ namespace InstallerUI
                 }
                 else if (_bootstrapper.Command.Display != Display.Full)
                 {
+                    // Nothing but removal is planned beside a restricted product; the run ends with
+                    // ERROR_INSTALL_FAILURE.
+                    if (RestrictedProduct && _bootstrapper.Command.Action != LaunchAction.Uninstall)
+                    {
+                        _engine.Log(LogLevel.Error, Resources.InstallerRestrictedProductLabel + RestrictedProductName);
+                        _engine.Quit(1603);
+                        return;
+                    }
+
                     _engine.Log(LogLevel.Verbose, "Invoking automatic plan for non-interactive mode.");
 
                     if (_bootstrapper.Command.Action != LaunchAction.Unknown)
