@@ -698,10 +698,16 @@ namespace InstallerUI
         {
             using (var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem"))
             {
-                foreach (ManagementBaseObject os in searcher.Get())
+                using (ManagementObjectCollection operatingSystems = searcher.Get())
                 {
-                    bool isWorstation = (uint)os.GetPropertyValue("ProductType") == 1;
-                    return !isWorstation;
+                    foreach (ManagementBaseObject os in operatingSystems)
+                    {
+                        using (os)
+                        {
+                            bool isWorstation = (uint)os.GetPropertyValue("ProductType") == 1;
+                            return !isWorstation;
+                        }
+                    }
                 }
             }
             return false;
