@@ -133,10 +133,10 @@ namespace InstallerUI
                 {
                     _interactionService.RunOnUIThread(() =>
                     {
-                        RelatedVerion = ea.Version;
+                        RelatedVersion = ea.Version;
                         // Only the major numbers are compared. Related 2.5 under current 3.0 gives
                         // Upgrade; related 3.1 under current 3.4 gives Update.
-                        InstallerOperation = RelatedVerion.Major < CurrentVersion.Major
+                        InstallerOperation = RelatedVersion.Major < CurrentVersion.Major
                             ? InstallOperationType.Upgrade
                             : InstallOperationType.Update;
                     });
@@ -271,11 +271,11 @@ namespace InstallerUI
 
                             // Upgrade and update report the version being replaced.
                             case InstallOperationType.Upgrade:
-                                await _statistics.SendUpgrade(RelatedVerion);
+                                await _statistics.SendUpgrade(RelatedVersion);
                                 break;
 
                             case InstallOperationType.Update:
-                                await _statistics.SendUpdate(RelatedVerion);
+                                await _statistics.SendUpdate(RelatedVersion);
                                 break;
                         }
 
@@ -496,7 +496,7 @@ namespace InstallerUI
 
         #region Bound properties
 
-        public Version RelatedVerion
+        public Version RelatedVersion
         {
             get { return _relatedVersion; }
             set { Set(ref _relatedVersion, value); }
