@@ -323,14 +323,14 @@ namespace InstallerUI
         /// <summary>
         /// Maps a Burn status code to the displayed error code and message.
         /// </summary>
-        private void FillInstallationError(int c)
+        private void FillInstallationError(int status)
         {
             // Keeps the low 16 bits, which hold the Win32 code inside an HRESULT: 0x80070005 gives
             // 5.
-            int macro = c & ushort.MaxValue;
-            InstallationErrorCode = macro.ToString();
+            int errorCode = status & ushort.MaxValue;
+            InstallationErrorCode = errorCode.ToString();
 
-            switch (macro)
+            switch (errorCode)
             {
                 case 1:
                 case 232:
@@ -343,8 +343,7 @@ namespace InstallerUI
 
                 default:
                     // Any other code takes the system's message text for that Win32 error number.
-                    Win32Exception ex = new(macro);
-                    InstallationError = ex.Message;
+                    InstallationError = new Win32Exception(errorCode).Message;
                     break;
             }
         }
