@@ -703,8 +703,8 @@ namespace InstallerUI
                     {
                         using (os)
                         {
-                            bool isWorstation = (uint)os.GetPropertyValue("ProductType") == 1;
-                            return !isWorstation;
+                            bool isWorkstation = (uint)os.GetPropertyValue("ProductType") == 1;
+                            return !isWorkstation;
                         }
                     }
                 }
