@@ -30,13 +30,13 @@ namespace InstallerUI
 
             // Both names come from LockGuid with different suffixes, giving separate mutex and
             // event objects shared across processes.
-            _mutex = new Mutex(true, $"{Settings.Default.LockGuid}_Lock", out bool handledOnlyInThisInstance);
+            _mutex = new Mutex(true, $"{Settings.Default.LockGuid}_Lock", out bool createdNew);
             _eventWaitHandle = new EventWaitHandle(false, EventResetMode.AutoReset, $"{Settings.Default.LockGuid}_Event");
 
             GC.KeepAlive(_mutex);
 
             // A second instance signals the first and quits with exit code 0.
-            if (!handledOnlyInThisInstance)
+            if (!createdNew)
             {
                 _eventWaitHandle.Set();
 
