@@ -13,7 +13,6 @@ using InstallerUI.Properties;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using Newtonsoft.Json;
 using WebRedirection;
-using Redirector = WebRedirection.Redirector;
 
 namespace InstallerUI
 {
@@ -100,10 +99,9 @@ namespace InstallerUI
             {
                 LogEvent("ResolveSource", ea);
 
-                string source = ea.LocalSource;
                 // Download is chosen only when the local payload is missing and the bundle gives a
                 // download source. Otherwise the engine's default result stands.
-                if (!File.Exists(source) && !string.IsNullOrEmpty(ea.DownloadSource))
+                if (!File.Exists(ea.LocalSource) && !string.IsNullOrEmpty(ea.DownloadSource))
                 {
                     ea.Result = Result.Download;
                 }
@@ -627,7 +625,7 @@ namespace InstallerUI
 
                     if (executingAssemblyDir != null)
                     {
-                        _eulaPath = Path.Combine(executingAssemblyDir, InstallerUI.Properties.Eula.FilePath);
+                        _eulaPath = Path.Combine(executingAssemblyDir, Eula.FilePath);
                     }
                 }
 

@@ -79,9 +79,7 @@ namespace InstallerUI
 
         private bool IsUninstallMode()
         {
-            string[] args = Environment.GetCommandLineArgs();
-
-            foreach (string commandLineArgument in args)
+            foreach (string commandLineArgument in Environment.GetCommandLineArgs())
             {
                 if (commandLineArgument.Contains("uninstall"))
                 {
