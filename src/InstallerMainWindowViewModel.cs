@@ -52,7 +52,7 @@ namespace InstallerUI
         private string _eulaPath;
 
         [Import]
-        private IUIInteractionService _interactionService { get; set; }
+        private IUIInteractionService InteractionService { get; set; }
 
         /// <summary>
         /// Burn raises these events on its engine thread, so bound properties are set through
@@ -76,7 +76,7 @@ namespace InstallerUI
             {
                 LogEvent("DetectBegin", ea);
 
-                _interactionService.RunOnUIThread(() =>
+                InteractionService.RunOnUIThread(() =>
                 {
                     Server = IsServerVersion();
 
@@ -129,7 +129,7 @@ namespace InstallerUI
 
                 if (ea.Operation == RelatedOperation.MajorUpgrade || ea.Operation == RelatedOperation.MinorUpdate)
                 {
-                    _interactionService.RunOnUIThread(() =>
+                    InteractionService.RunOnUIThread(() =>
                     {
                         RelatedVersion = ea.Version;
                         // Only the major numbers are compared. Related 2.5 under current 3.0 gives
@@ -160,7 +160,7 @@ namespace InstallerUI
                 // with the main window as its parent.
                 if (ea.Status >= 0)
                 {
-                    _engine.Apply(_interactionService.GetMainWindowHandle());
+                    _engine.Apply(InteractionService.GetMainWindowHandle());
                 }
             };
 
@@ -172,10 +172,10 @@ namespace InstallerUI
                 // and full UI but not for silent or embedded runs.
                 if (InstallerOperation == InstallOperationType.Uninstall && bootstrapper.Command.Display >= Display.Passive)
                 {
-                    _interactionService.RunOnUIThread(() => OpenLink.Execute(LinkType.BackupUninstallFeedback));
+                    InteractionService.RunOnUIThread(() => OpenLink.Execute(LinkType.BackupUninstallFeedback));
                 }
 
-                _interactionService.RunOnUIThread(() =>
+                InteractionService.RunOnUIThread(() =>
                 {
                     // The bundle log is recorded up front, so the failure details have a log even
                     // when no single package fails. A failing package later replaces it with its
@@ -189,7 +189,7 @@ namespace InstallerUI
             {
                 LogEvent("ExecutePackageBegin", ea);
 
-                _interactionService.RunOnUIThread(() => CurrentPackage = ea.PackageId);
+                InteractionService.RunOnUIThread(() => CurrentPackage = ea.PackageId);
             };
 
             bootstrapper.ExecutePackageComplete += (_, ea) =>
@@ -201,7 +201,7 @@ namespace InstallerUI
                     // Burn keeps each package's log path in a variable named WixBundleLog_
                     // followed by the package id.
                     string variableName = $"WixBundleLog_{ea.PackageId}";
-                    _interactionService.RunOnUIThread(() =>
+                    InteractionService.RunOnUIThread(() =>
                     {
                         FailedInstallationLog = engine.StringVariables[variableName];
                         FillInstallationError(ea.Status);
@@ -209,14 +209,14 @@ namespace InstallerUI
                 }
 
                 // Cleared on success and failure alike.
-                _interactionService.RunOnUIThread(() => CurrentPackage = string.Empty);
+                InteractionService.RunOnUIThread(() => CurrentPackage = string.Empty);
             };
 
             bootstrapper.ExecuteProgress += (_, ea) =>
             {
                 LogEvent("ExecuteProgress", ea);
 
-                _interactionService.RunOnUIThread(() =>
+                InteractionService.RunOnUIThread(() =>
                 {
                     LocalProgress = ea.ProgressPercentage;
                     GlobalProgress = ea.OverallPercentage;
@@ -242,7 +242,7 @@ namespace InstallerUI
                         _engine.Log(LogLevel.Error, $"Failed to send statistics: {e.Message}");
                     }
 
-                    _interactionService.RunOnUIThread(() =>
+                    InteractionService.RunOnUIThread(() =>
                     {
                         // Keeps an earlier, more specific message, such as a download failure.
                         if (string.IsNullOrEmpty(InstallationError))
@@ -294,10 +294,10 @@ namespace InstallerUI
                         // A reboot is offered only with full UI and only on Yes. Passive and quiet
                         // runs never restart here.
                         if (_bootstrapper.Command.Display == Display.Full
-                            && _interactionService.ShowYesNoDialog(Resources.InstallerRebootRequiredMessage)
+                            && InteractionService.ShowYesNoDialog(Resources.InstallerRebootRequiredMessage)
                             == MessageBoxResult.Yes)
                         {
-                            _interactionService.HandleRebootAction();
+                            InteractionService.HandleRebootAction();
                         }
                     }
                     else
@@ -311,7 +311,7 @@ namespace InstallerUI
                     }
 
                     // Reached on every successful apply, after any reboot prompt.
-                    _interactionService.CloseUIAndExit();
+                    InteractionService.CloseUIAndExit();
                 }
             };
 
@@ -730,7 +730,7 @@ namespace InstallerUI
             {
                 if (_engine.NumericVariables[product.Key] == 5L)
                 {
-                    _interactionService.RunOnUIThread(() =>
+                    InteractionService.RunOnUIThread(() =>
                     {
                         RestrictedProductName = product.Value;
                         RestrictedProduct = true;
