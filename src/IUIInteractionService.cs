@@ -12,7 +12,7 @@ namespace InstallerUI
         /// <summary>
         /// Use for any UI change requested from a non-UI thread.
         /// </summary>
-        void RunOnUIThread(System.Action body);
+        void RunOnUIThread(Action body);
         IntPtr GetMainWindowHandle();
     }
 }
